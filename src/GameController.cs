@@ -1514,6 +1514,18 @@ public class GameController : MonoBehaviour {
 			jwl.Die();
 			jewelRemains.Add(obj);
 			totalRemovedJewels++;
+			// Fire, ice and pet jewels feed bars 0, 1 and 2 on the player's turn, and fire and ice
+			// feed the enemy bars 3 and 4 on its turn.
+			int bar = Array.IndexOf(new string[] { "Fire_Match", "Ice_Match", "Pet_Match" }, jwl.SndName);
+			if(PlayerTurn && bar >= 0) {
+				BarTargets[bar] += jwl.BarAdd;
+			}
+			if(!PlayerTurn && bar == 0) {
+				BarTargets[3] += Enemies[CurrentEnemyID].FireAdd;
+			}
+			if(!PlayerTurn && bar == 1) {
+				BarTargets[4] += Enemies[CurrentEnemyID].IceAdd;
+			}
 		}
 	}
 
