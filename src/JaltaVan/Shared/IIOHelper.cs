@@ -1,0 +1,7 @@
+namespace JaltaVan.Shared
+{
+    public interface IIOHelper
+    {
+        bool FileExists(string file);
+    }
+}

@@ -1,0 +1,7 @@
+namespace JaltaVan.Shared
+{
+    public interface IOpen
+    {
+        void OpenFolderToDisplayFile(string filePath);
+    }
+}
