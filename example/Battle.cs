@@ -1,8 +1,9 @@
 /*
  * The engine's part of one battle scene. Build makes the scene in code from the real classes, as
- * the Unity scene holds them; Move plays one typed move "x1 y1 x2 y2" as the mouse drag that
- * GameController reads; Settle ticks frames until the board rests on the player's turn; Show
- * prints the board, the bars, whose turn it is and, once the battle is over, its outcome.
+ * the Unity scene holds them; Drag plays a move as the mouse drag that GameController reads; Move
+ * plays one typed move "x1 y1 x2 y2" that way; Settle ticks frames until the board rests on the
+ * player's turn; Show prints the board, the bars, whose turn it is and, once the battle is over,
+ * its outcome.
  */
 using System;
 using System.Linq;
@@ -83,10 +84,11 @@ public class Battle {
 			bars[i].fillAmount = i >= 5 ? 1f : 0f;
 		}
 		
-		// Effects stand inactive, but for the default backdrop; the battle's end screens load the map.
+		// Effects stand inactive, but for the default backdrop and the poison particles, which are
+		// off until poison drains; the battle's end screens load the map.
 		GameObject[] fx = new GameObject[54];
 		for(int i = 0; i < fx.Length; i++) {
-			fx[i] = Make("FX" + i, null, i == 6);
+			fx[i] = Make("FX" + i, null, i == 6 || i == 30);
 		}
 		Make("Poison", fx[30].transform).AddComponent<ParticleSystem>().enableEmission = false;
 		foreach(int i in new int[] { 5, 22, 37, 43, 10, 23, 36 }) {
@@ -155,7 +157,6 @@ public class Battle {
 		Host.Tick();
 		Input.SetMouseButton(false);
 		Host.Tick();
-		Settle();
 	}
 	
 	public string Move(string line) {
@@ -169,6 +170,7 @@ public class Battle {
 			return "Cells run from 0 to " + (Game.boardSize - 1);
 		}
 		Drag(cells[0], cells[1], cells[2], cells[3]);
+		Settle();
 		return Show();
 	}
 	
