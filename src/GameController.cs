@@ -1288,9 +1288,9 @@ public class GameController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Picks a random jewel from a scoring pair, skipping jewels named Rock, which can be the
-	/// partner in a listed swap. The choice stays until the mouse clears it, and while it is shown
-	/// the timer just restarts.
+	/// Picks a random jewel from a scoring pair, skipping jewels named Rock, though no listed swap
+	/// holds one. The choice stays until the mouse clears it, and while it is shown the timer just
+	/// restarts.
 	/// </summary>
 	private void ShowRandomHint() {
 		if(hintJewels.Count == 0) {
@@ -1716,8 +1716,8 @@ public class GameController : MonoBehaviour {
 
 	/// <summary>
 	/// Tries every swap with the right neighbour and the neighbour at y + 1 on the grid only, with
-	/// no animation, then swaps back. Returns the summed CountMatch3 values, so one swap that makes
-	/// a run of 4 adds 2.
+	/// no animation, then swaps back; a swap with a Rock moves nothing and is left out. Returns the
+	/// summed CountMatch3 values, so one swap that makes a run of 4 adds 2.
 	/// </summary>
 	public int HowManyMovesLeft() {
 		int count = 0;
@@ -1726,11 +1726,11 @@ public class GameController : MonoBehaviour {
 		hintTimer = 0.0f;
 		for(int y = 0; y < boardSize; y++) {
 			for(int x = 0; x < boardSize; x++) {
-				if(!IsJewelAt(x, y)) {
+				if(!IsJewelAt(x, y) || jewelMapPosition[x, y].name == "Rock") {
 					continue;
 				}
 
-				if(IsJewelAt(x + 1, y)) {
+				if(IsJewelAt(x + 1, y) && jewelMapPosition[x + 1, y].name != "Rock") {
 					GameObject tmp = jewelMapPosition[x, y];
 
 					jewelMapPosition[x, y] = jewelMapPosition[x + 1, y];
@@ -1753,7 +1753,7 @@ public class GameController : MonoBehaviour {
 					jewelMapPosition[x, y] = tmp;
 				}
 
-				if(IsJewelAt(x, y + 1)) {
+				if(IsJewelAt(x, y + 1) && jewelMapPosition[x, y + 1].name != "Rock") {
 					GameObject tmp = jewelMapPosition[x, y];
 					jewelMapPosition[x, y] = jewelMapPosition[x, y + 1];
 					jewelMapPosition[x, y + 1] = tmp;

@@ -168,9 +168,14 @@ public class BattleTests : EngineTest {
 	}
 
 	[Fact]
-	public void ABoardWithoutMovesIsDealtAgain() {
+	public void ABoardWhoseOnlyScoringSwapHasARockIsDealtAgain() {
 		Battle battle = Started();
 		Fill(battle);
+		Put(battle, 0, 3, "Bomb");
+		Put(battle, 1, 3, "Bomb");
+		Put(battle, 2, 3, "Rock");
+		Put(battle, 2, 4, "Bomb");
+		Assert.Equal(0, battle.Game.HowManyMovesLeft());
 		GameObject old = GameController.jewelMapPosition[0, 0];
 
 		battle.Game.CheckForCascades();
