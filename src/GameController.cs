@@ -1647,8 +1647,8 @@ public class GameController : MonoBehaviour {
 					end = xindex;
 				} else {
 					if(num >= 3) {
-						ScoreMatch3(num, start, end, yindex, true);
 						Jewel jwl = jewelMapPosition[start, yindex].GetComponent<Jewel>();
+						ScoreMatch3(num, start, end, yindex, true);
 						if(jwl.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl.SndName);
 						for(int i = start; i <= end; i++) {
 							remove[i, yindex] = true;
@@ -1662,8 +1662,8 @@ public class GameController : MonoBehaviour {
 			// A row run that reaches the last column never hits the else branch, so it is closed
 			// here.
 			if(num >= 3 && end == boardSize-1) {
-				ScoreMatch3(num, start, end, yindex, true);
 				Jewel jwl2 = jewelMapPosition[start, yindex].GetComponent<Jewel>();
+				ScoreMatch3(num, start, end, yindex, true);
 				if(jwl2.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl2.SndName);
 				for(int i = start; i <= end; i++) {
 					remove[i, yindex] = true;
@@ -1678,8 +1678,8 @@ public class GameController : MonoBehaviour {
 					end = yndex;
 				} else {
 					if(num >= 3) {
-						ScoreMatch3(num, start, end, xindex, false);
 						Jewel jwl = jewelMapPosition[xindex, start].GetComponent<Jewel>();
+						ScoreMatch3(num, start, end, xindex, false);
 						if(jwl.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl.SndName);
 						for(int i = start; i <= end; i++) {
 							remove[xindex, i] = true;
@@ -1692,8 +1692,8 @@ public class GameController : MonoBehaviour {
 				// The vertical edge run is checked inside the loop, on the step where end reaches
 				// the last row.
 				if(num >= 3 && end == boardSize-1) {
-					ScoreMatch3(num, start, end, xindex, false);
 					Jewel jwl = jewelMapPosition[xindex, start].GetComponent<Jewel>();
+					ScoreMatch3(num, start, end, xindex, false);
 					if(jwl.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl.SndName);
 					for(int i = start; i <= end; i++) {
 						remove[xindex, i] = true;

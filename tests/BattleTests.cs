@@ -157,7 +157,7 @@ public class BattleTests : EngineTest {
 		Assert.False(GameController.flashIt);
 
 		for(int x = 0; x < 3; x++) {
-			Put(battle, x, 6, "Dummy");
+			Put(battle, x, 6, "Bomb");
 		}
 		battle.Game.CheckForCascades();
 		Assert.Null(At(0, 6));
@@ -165,6 +165,7 @@ public class BattleTests : EngineTest {
 		Assert.Null(At(5, 5));
 		Assert.True(GameController.flashIt);
 		Assert.Contains("Impact_Flash", DarkTonic.MasterAudio.MasterAudio.PlayedSounds);
+		Assert.Contains("Bomb_Match", DarkTonic.MasterAudio.MasterAudio.PlayedSounds);
 	}
 
 	[Fact]
