@@ -351,7 +351,7 @@ public class GameController : MonoBehaviour {
 		// Bonus levels 2, 3 and 4 or more choose ReplacementJewels 0–2, 3–5 or 6–8 for the ice
 		// (slot 0), fire (slot 1) and attack (slot 3) jewels. The levels exclude one another, so
 		// at most one replacement per slot applies.
-		if(ReplacementJewels.Length >= 8) {
+		if(ReplacementJewels.Length >= 9) {
 			if(BonusIce == 2) {
 				jewels[0] = ReplacementJewels[0];
 			}

@@ -65,6 +65,14 @@ public class BattleTests : EngineTest {
 		Assert.DoesNotContain(Names(battle).Cast<string>(), name => name == null);
 		Assert.Equal(0, game.CountMatch3());
 		Assert.True(game.HowManyMovesLeft() > 0);
+
+		Host.Clear();
+		PlayerPrefs.SetInt("BonusAttack", 4);
+		battle = Battle.Build();
+		battle.Game.ReplacementJewels = battle.Game.ReplacementJewels.Take(8).ToArray();
+		Host.Tick();
+		Assert.Equal("Sword", battle.Game.jewels[3].name);
+		Assert.DoesNotContain(Names(battle).Cast<string>(), name => name == null);
 	}
 
 	[Fact]
