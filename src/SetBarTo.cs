@@ -10,6 +10,7 @@ public class SetBarTo : MonoBehaviour {
 	
 	float TargetVal;
 	float Delay;
+	float currentVelo;
 	
 	Image img;
 	
@@ -35,11 +36,12 @@ public class SetBarTo : MonoBehaviour {
 			return;
 		}
 		
-		float currentVelo = 0;
-		
+		float lastFill = img.fillAmount;
 		img.fillAmount = Mathf.SmoothDamp(img.fillAmount, TargetVal, ref currentVelo, 0.1f);
 		
-		if(FlareObj != null && TargetVal != img.fillAmount){
+		// SmoothDamp may come to rest a float step short of the target, so the flare shows only
+		// while the fill still moves.
+		if(FlareObj != null && TargetVal != img.fillAmount && lastFill != img.fillAmount){
 			// Full fill puts the flare at 670 and empty fill at 815, before canvas scaling and the
 			// 12 offset; for example, fill 0.5 gives 0.5 × 145 + 670 = 742.5.
 			float FlarePos = (1-img.fillAmount);
@@ -47,6 +49,8 @@ public class SetBarTo : MonoBehaviour {
 			FlarePos+=670;
 			FlareObj.SetActive(true);
 			FlareObj.transform.position = new Vector3(FlarePos*mainCanvas.scaleFactor - 12,FlareObj.transform.position.y,FlareObj.transform.position.z);
+		} else if(FlareObj != null) {
+			FlareObj.SetActive(false);
 		}
 
 		

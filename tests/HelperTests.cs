@@ -213,9 +213,11 @@ public class HelperTests : EngineTest {
 		Ticks(30);
 		Assert.Equal(1f, image.fillAmount);
 		Assert.False(bar.FlareObj.activeSelf);
-		Ticks(100);
-		Assert.Equal(0.5f, image.fillAmount, 2);
+		Ticks(10);
 		Assert.True(bar.FlareObj.activeSelf);
 		Assert.Equal(((1 - image.fillAmount) * 145 + 670) * 2f - 12, bar.FlareObj.transform.position.x, 0);
+		Ticks(90);
+		Assert.Equal(0.5f, image.fillAmount, 2);
+		Assert.False(bar.FlareObj.activeSelf);
 	}
 }
