@@ -238,7 +238,7 @@ public class GameController : MonoBehaviour {
 	/// Index roles as used by Update: 0 triggers the fire attack, 1 the ice attack, 2 the pet
 	/// attack, 3 and 4 the enemy attack, 5 is enemy health and 6 is player health.
 	/// </summary>
-	public UnityEngine.UI.Image[] Bars;
+	public Image[] Bars;
 
 	/// <summary>
 	/// Turn handshake. PlayerTurn becomes true when the board settles with PlayerMoved false. A
@@ -748,7 +748,7 @@ public class GameController : MonoBehaviour {
 			for(int x=0; x < boardSize; x++) {
 				if(IsJewelAt(x, y)) {
 					GameObject currentJewel = jewelMapPosition[x, y];
-					Jewel jwl = currentJewel.gameObject.GetComponent<Jewel>();
+					Jewel jwl = currentJewel.GetComponent<Jewel>();
 
 					jewelMapPosition[x, y] = null;
 					jwl.Die();
@@ -765,7 +765,7 @@ public class GameController : MonoBehaviour {
 		for(int y = 0; y < boardSize; y++) {
 			for(int x = 0; x < boardSize; x++) {
 				GameObject currentJewel = jewelMapPosition[x, y];
-				Jewel jwl = currentJewel.gameObject.GetComponent<Jewel>();
+				Jewel jwl = currentJewel.GetComponent<Jewel>();
 
 				currentJewel.transform.localPosition = new Vector3(currentJewel.transform.localPosition.x, currentJewel.transform.localPosition.y - boardSize, currentJewel.transform.localPosition.z);
 				jwl.Move(Jewel.Movement.Down, boardSize);
@@ -903,7 +903,6 @@ public class GameController : MonoBehaviour {
 			AttackDelay = Enemies[CurrentEnemyID].AttackDelay;
 		} else {
 			
-			#region mid-jobs
 			// Easing is skipped entirely while a deflect is queued. The health bars 5 and 6 only
 			// move once AttackDelay drops to 0.5 or less, so their change shows near the end of
 			// the attack.
@@ -947,7 +946,6 @@ public class GameController : MonoBehaviour {
 					}
 				}
 			}
-			#endregion
 
 			// Nothing below runs while the attack delay counts down, so win or loss checks, poison
 			// and the board all wait for the attack to finish.
@@ -1255,7 +1253,7 @@ public class GameController : MonoBehaviour {
 				// needs a fresh hit.
 				if(canSwap && Input.GetMouseButton(0) == true) {
 					mouseLeftDown = false;
-					if(tip != false) {
+					if(tip) {
 						tip.alpha = false;
 						tip = null;
 					}
@@ -1306,7 +1304,7 @@ public class GameController : MonoBehaviour {
 				hint = hintJewels[UnityEngine.Random.Range(0, hintJewels.Count)];
 			} while(hint.name == "Rock");
 		
-			tip = hint.gameObject.GetComponent<Jewel>();
+			tip = hint.GetComponent<Jewel>();
 
 			if ( tip != null )
 				tip.alpha = true;
@@ -1347,10 +1345,10 @@ public class GameController : MonoBehaviour {
 		}
 
 		if(!isRock) {
-			Jewel move = jewelMapPosition[swap.jewelAx, swap.jewelAy].gameObject.GetComponent<Jewel>();
+			Jewel move = jewelMapPosition[swap.jewelAx, swap.jewelAy].GetComponent<Jewel>();
 			move.Move(jA);
 
-			move = jewelMapPosition[swap.jewelBx, swap.jewelBy].gameObject.GetComponent<Jewel>();
+			move = jewelMapPosition[swap.jewelBx, swap.jewelBy].GetComponent<Jewel>();
 			move.Move(jB);
 
 			var tmp = jewelMapPosition[swap.jewelAx, swap.jewelAy];
@@ -1460,7 +1458,7 @@ public class GameController : MonoBehaviour {
 					jewelObj.name = jewelObj.name.Replace("(Clone)", string.Empty);
 					jewelObj.transform.parent = TheBoard;
 					jewelObj.transform.localPosition = new Vector3(xindex, i - scl, 0.0f);
-					Jewel jewel = jewelObj.gameObject.GetComponent<Jewel>();
+					Jewel jewel = jewelObj.GetComponent<Jewel>();
 					jewel.Move(Jewel.Movement.Down, scl);
 					jewelMapPosition[xindex, i] = jewelObj;
 					needToCheckCascades = true;
@@ -1510,7 +1508,7 @@ public class GameController : MonoBehaviour {
 		if(x >= 0 && x < boardSize && y >= 0 && y < boardSize) {
 			GameObject obj = jewelMapPosition[x, y];
 			jewelMapPosition[x, y] = null;
-			Jewel jwl = obj.gameObject.GetComponent<Jewel>();
+			Jewel jwl = obj.GetComponent<Jewel>();
 			jwl.Die();
 			jewelRemains.Add(obj);
 			totalRemovedJewels++;
@@ -1536,9 +1534,8 @@ public class GameController : MonoBehaviour {
 	public void UpdateJewelRemains() {
 		List<GameObject> removeList = new List<GameObject>();
 		foreach(GameObject obj in jewelRemains) {
-			if(obj == null) {
-			} else {
-				Jewel jwl = obj.gameObject.GetComponent<Jewel>();
+			if(obj != null) {
+				Jewel jwl = obj.GetComponent<Jewel>();
 				if(jwl != null) {
 					if(jwl.Dead) {
 						removeList.Add(obj);
@@ -1615,9 +1612,9 @@ public class GameController : MonoBehaviour {
 		for(int y = 0; y < boardSize; y++) {
 			for(int x = 0; x < boardSize; x++) {
 				if(IsJewelAt(x, y)) {
-					if(jewelMapPosition[x, y].transform.localPosition != new Vector3((float)x, (float)y, -1.0f)) {
+					if(jewelMapPosition[x, y].transform.localPosition != new Vector3(x, y, -1.0f)) {
 						Jewel move = jewelMapPosition[x, y].GetComponent<Jewel>();
-						move.MoveOut(new Vector3((float)x, (float)y, -1.0f));
+						move.MoveOut(new Vector3(x, y, -1.0f));
 					}
 				}
 			}
@@ -1662,9 +1659,9 @@ public class GameController : MonoBehaviour {
 			// A row run that reaches the last column never hits the else branch, so it is closed
 			// here.
 			if(num >= 3 && end == boardSize-1) {
-				Jewel jwl2 = jewelMapPosition[start, yindex].GetComponent<Jewel>();
+				Jewel jwl = jewelMapPosition[start, yindex].GetComponent<Jewel>();
 				ScoreMatch3(num, start, end, yindex, true);
-				if(jwl2.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl2.SndName);
+				if(jwl.SndName.Length > 1) MasterAudio.PlaySoundAndForget(jwl.SndName);
 				for(int i = start; i <= end; i++) {
 					remove[i, yindex] = true;
 				}
@@ -1672,10 +1669,10 @@ public class GameController : MonoBehaviour {
 		}
 		for(int xindex = 0; xindex < boardSize; xindex++) {
 			int num = 1; int start = 0; int end = -1;
-			for(int yndex = 1; yndex < boardSize; yndex++) {
-				if(IsJewelAt(xindex, yndex) && IsJewelAt(xindex, yndex - 1) && jewelMapPosition[xindex, yndex].name == jewelMapPosition[xindex, yndex - 1].name && jewelMapPosition[xindex, yndex].name != "Rock") {
+			for(int yindex = 1; yindex < boardSize; yindex++) {
+				if(IsJewelAt(xindex, yindex) && IsJewelAt(xindex, yindex - 1) && jewelMapPosition[xindex, yindex].name == jewelMapPosition[xindex, yindex - 1].name && jewelMapPosition[xindex, yindex].name != "Rock") {
 					num++;
-					end = yndex;
+					end = yindex;
 				} else {
 					if(num >= 3) {
 						Jewel jwl = jewelMapPosition[xindex, start].GetComponent<Jewel>();
@@ -1686,7 +1683,7 @@ public class GameController : MonoBehaviour {
 						}
 					}
 					num = 1;
-					start = yndex;
+					start = yindex;
 					end = 0;
 				}
 				// The vertical edge run is checked inside the loop, on the step where end reaches
