@@ -21,9 +21,7 @@ namespace JaltaVan.Shared
         public void OpenFolderToDisplayFile(string filePath)
         {
             filePath = "\"" + filePath + "\"";
-            RuntimeProcessRunner trp;
-            trp = new RuntimeProcessRunner("nautilus", string.Format("{0}", filePath));
-            trp.Execute();
+            new RuntimeProcessRunner("nautilus", filePath).Execute();
         }
     }
     
@@ -32,9 +30,7 @@ namespace JaltaVan.Shared
         public void OpenFolderToDisplayFile(string filePath)
         {
             filePath = "\"" + filePath + "\"";
-            RuntimeProcessRunner trp;
-            trp = new RuntimeProcessRunner("open", string.Format("-n -R {0}", filePath));
-            trp.Execute();
+            new RuntimeProcessRunner("open", string.Format("-n -R {0}", filePath)).Execute();
         }
     }
     
@@ -44,9 +40,7 @@ namespace JaltaVan.Shared
         {
             // Quoting keeps a path with spaces as one argument, e.g. /select,"C:\My Files\a.txt".
             filePath = "\"" + filePath + "\"";
-            RuntimeProcessRunner trp;
-            trp = new RuntimeProcessRunner("explorer.exe", string.Format("/select,{0}", filePath));
-            trp.Execute();
+            new RuntimeProcessRunner("explorer.exe", string.Format("/select,{0}", filePath)).Execute();
         }
     }
     
