@@ -59,7 +59,7 @@ public class SetBarTo : MonoBehaviour {
 	
 	public void SetBarTarget(int Percentage)
 	{
-		TargetVal = (float)Percentage/100.0f;
+		TargetVal = Percentage/100.0f;
 		Delay = 0.7f;
 	}
 
