@@ -23,9 +23,7 @@ public class TextLoader
 		StringReader myReader = new StringReader(dataAsString);
 		
 
-		string CurrentLine = "";
-		
-		CurrentLine = myReader.ReadLine();
+		string CurrentLine = myReader.ReadLine();
 		
 		while(!string.IsNullOrEmpty(CurrentLine))
 		{
