@@ -389,9 +389,7 @@ public class XP_Bar : MonoBehaviour {
 			sXp = (int)NxtLvlXP;
 		}
 		
-		int sxNxtLvlXP = (int)NxtLvlXP;
-		
-		XPTxt.text = "XP: " + sXp.ToString() + "/" + sxNxtLvlXP.ToString(); 
+		XPTxt.text = "XP: " + sXp.ToString() + "/" + ((int)NxtLvlXP).ToString(); 
 		
 		// A click while PetRelated[4] is active hides [1] and the egg image, shows [2] and hides
 		// [3].
