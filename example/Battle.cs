@@ -161,11 +161,10 @@ public class Battle {
 	
 	public string Move(string line) {
 		string[] parts = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-		int[] cells = new int[4];
 		if(parts.Length != 4 || !parts.All(p => int.TryParse(p, out _))) {
 			return "A move is four numbers: x1 y1 x2 y2";
 		}
-		cells = parts.Select(int.Parse).ToArray();
+		int[] cells = parts.Select(int.Parse).ToArray();
 		if(cells.Any(c => c < 0 || c >= Game.boardSize)) {
 			return "Cells run from 0 to " + (Game.boardSize - 1);
 		}
